@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DalleRex.GapFillUI.View
+{
+    /// <summary>
+    /// ReportéröÒïé.xaml ÇÃëäå›çÏópÉçÉWÉbÉN
+    /// </summary>
+    public partial class ReportView : UserControl
+    {
+        #region ÉRÉìÉXÉgÉâÉNÉ^
+
+        /// <summary>
+        /// Code-behind holds no logic; layout comes entirely from the paired XAML file.
+        /// </summary>
+        public ReportView()
+        {
+            // Builds the DockPanel and label; named elements are null before this runs.
+            this.InitializeComponent();
+        }
+
+        #endregion
+    }
+}
