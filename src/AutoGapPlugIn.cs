@@ -53,6 +53,7 @@ namespace DalleRex.GapFillUI
         IPlugInForm objPlugInForm;
 
         bool m_Exit;
+        bool m_Terminated;
 
         /// <summary>
         /// Type safe delegate to create a PlugIn Form.
@@ -132,9 +133,10 @@ namespace DalleRex.GapFillUI
         /// </summary>
         public void Term()
         {
-           // Setting the exit flag first makes any later CheckAutoGapFillThread return early and
+           // Setting the exit flags first makes any later CheckAutoGapFillThread return early and
            // stops queued fills that have not started yet.
            m_Exit = true;
+           m_Terminated = true;
             
             if (m_AutoGapScheduleTimer != null)
             {
@@ -456,7 +458,7 @@ namespace DalleRex.GapFillUI
         /// </summary>
         private void CheckAutoGapFillThread()
         {
-            if (m_Exit)
+            if (m_Terminated)
                 return;
             // Each run rebuilds the waiting list from scratch.
             if (m_WaitingList != null)
@@ -494,13 +496,13 @@ namespace DalleRex.GapFillUI
                            where (p.Selected == true && m_gapFillCore.GetParentSettings(p))
                            select p;
 
-                // Settings are grouped by delay. Only the last group in lookup order is scheduled,
-                // and the others are picked up on the next pass after SaveSettings.
+                // Settings are grouped by delay. Only the group with the shortest delay is
+                // scheduled, and the others are picked up on the next pass after SaveSettings.
                 var groups = timeOuts.ToLookup(p => CalculateTimeout(p));
 
                 if (groups.Count > 0)
                 {
-                    var group = groups.Last();
+                    var group = groups.OrderBy(p => p.Key).First();
 
                     m_WaitingList.AddRange(group);
                     // The timer fires once after the group's delay. StartAutoGapFill then

@@ -364,7 +364,7 @@ namespace DalleRex.GapFillUI.ViewModel
     }
 
     /// <summary>
-    /// Container node: network, region, division or office. It holds child nodes and works out its
+    /// Container node: network, region, division, office or site. It holds child nodes and works out its
     /// own check state from theirs.
     /// </summary>
     public class RootViewModel : DatabaseItemViewModel
@@ -458,8 +458,8 @@ namespace DalleRex.GapFillUI.ViewModel
         private void AddChildren(Action<DatabaseItemViewModel> a_AssignSettingsDelegate, GapFillCore a_GapFillCore)
         {
             m_Children = new ObservableCollection<DatabaseItemViewModel>();
-            // Only loggable children and containers with data under them are added. Empty
-            // containers are left out of the tree.
+            // Only loggable children, and containers and sites with data under them, are added.
+            // Empty containers are left out of the tree.
             if (AssignedPWObject.Children.Count > 0)
             {
                 foreach (PWObject pwChildren in AssignedPWObject.Children)
@@ -470,7 +470,7 @@ namespace DalleRex.GapFillUI.ViewModel
                         // its type is also a container type.
                         m_Children.Add(new LeafViewModel(pwChildren, m_UpdateSupportVMDelegate, this, a_AssignSettingsDelegate, a_GapFillCore.SettingsList));
                     }
-                    else if (IsParent(pwChildren.DataObjectType) && HasData(pwChildren,a_GapFillCore))
+                    else if ((IsParent(pwChildren.DataObjectType) || pwChildren.IsSite()) && HasData(pwChildren,a_GapFillCore))
                     {
                         m_Children.Add(new RootViewModel(pwChildren, m_UpdateSupportVMDelegate, this, a_AssignSettingsDelegate, a_GapFillCore));
                     }
@@ -587,6 +587,36 @@ namespace DalleRex.GapFillUI.ViewModel
                 bool updateCurrent = forceUpdate || itemVM.GapSettings.ParentSettings;
                 itemVM.UpdateGapSettings(newFrequency, newStartingTime, newScope, updateCurrent, forceUpdate, checkParent);
             }
+        }
+    }
+
+    /// <summary>
+    /// Logging function node: a leaf, with no children.
+    /// </summary>
+    public class LeafViewModel : DatabaseItemViewModel
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LeafViewModel"/> class as a copy.
+        /// </summary>
+        /// <param name="dbItem">The db item that must be cloned.</param>
+        /// <param name="a_ParentItemViewModel">The a_ parent item view model.</param>
+        public LeafViewModel(DatabaseItemViewModel dbItem, DatabaseItemViewModel a_ParentItemViewModel)
+            : base(dbItem, a_ParentItemViewModel)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LeafViewModel"/> class.
+        /// </summary>
+        /// <param name="a_PWObject">The logging function.</param>
+        /// <param name="a_UpdateSupportVMDelegate">The a_ update support Vm delegate.</param>
+        /// <param name="a_ParentItemViewModel">The a_ parent item view model.</param>
+        /// <param name="a_AssignSettingsDelegate">The a_ assign settings delegate.</param>
+        /// <param name="a_SettingsList">The a_ settings list.</param>
+        public LeafViewModel(PWObject a_PWObject, Action<DatabaseItemViewModel> a_UpdateSupportVMDelegate, DatabaseItemViewModel a_ParentItemViewModel,
+                             Action<DatabaseItemViewModel> a_AssignSettingsDelegate, List<AutoGapSettings> a_SettingsList)
+            : base(a_PWObject, a_UpdateSupportVMDelegate, a_ParentItemViewModel, false, a_AssignSettingsDelegate, a_SettingsList)
+        {
         }
     }
 
@@ -865,7 +895,7 @@ namespace DalleRex.GapFillUI.ViewModel
         public override void GetSelectedChildren(DatabaseItemViewModel dbItem, ref ObservableCollection<DatabaseItemViewModel> SelectedSites)
         {
             // Only checked leaves are returned. Checked containers are walked into instead, so the
-            // result is a flat list of sites.
+            // result is a flat list of logging functions.
             if (dbItem.IsChecked == true && dbItem is LeafViewModel)
             {
                 SelectedSites.Add(dbItem);
