@@ -84,7 +84,7 @@ namespace DalleRex.DataBaseLibrary
         /// <summary>The first object of that name and type below parent (or anywhere).</summary>
         public PWObject FindObject(string name, ObjectType type, PWObject parent, bool ignoreCase)
         {
-            foreach (PWObject child in (parent ?? new PWObject { Children = { RootPWObject } }).Children)
+            foreach (PWObject child in parent == null ? new List<PWObject> { RootPWObject } : parent.Children)
             {
                 if (child.DataObjectType == type && string.Equals(child.Name, name, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                     return child;
