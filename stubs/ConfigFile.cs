@@ -37,13 +37,11 @@ namespace Valmebex.Utilities
         public void SetBoolean(string element, string attribute, bool value)
         {
             GetXMLElement(element).SetAttribute(attribute, value.ToString());
-            Save();
         }
 
         public void SetDateTime(string element, string attribute, DateTime value)
         {
             GetXMLElement(element).SetAttribute(attribute, value.ToString(DateTimeFormatInfo.InvariantInfo));
-            Save();
         }
 
         public XmlElement GetXMLElement(string element)
@@ -62,6 +60,7 @@ namespace Valmebex.Utilities
             return m_Document.CreateAttribute(name);
         }
 
+        /// <summary>Stores the element and writes the file; the setters above only change it in memory.</summary>
         public void SetXMLElement(XmlElement element)
         {
             XmlElement old = m_Document.DocumentElement[element.Name];
@@ -69,11 +68,6 @@ namespace Valmebex.Utilities
                 m_Document.DocumentElement.AppendChild(element);
             else if (old != element)
                 m_Document.DocumentElement.ReplaceChild(element, old);
-            Save();
-        }
-
-        private void Save()
-        {
             m_Document.Save(m_Path);
         }
     }

@@ -151,12 +151,13 @@ namespace DalleRex.GapFill
         /// </summary>
         private IEnumerable<KeyValuePair<PWObject, List<PWObject>>> SitesOf(PWObject obj)
         {
-            if (obj.IsLoggingFunction() || obj.IsSite())
+            if (obj.IsSite() || obj.IsLoggingFunction())
             {
-                List<PWObject> functions = obj.IsSite() ? obj.Children.Where(ValidLoggingFunction).ToList() : new List<PWObject> { obj };
-                if (functions.Count > 0 && functions.All(ValidLoggingFunction))
+                PWObject site = obj.IsSite() ? obj : obj.Parent;
+                List<PWObject> functions = (obj.IsSite() ? obj.Children : new List<PWObject> { obj }).Where(ValidLoggingFunction).ToList();
+                if (functions.Count > 0)
                 {
-                    yield return new KeyValuePair<PWObject, List<PWObject>>(functions[0].Parent, functions);
+                    yield return new KeyValuePair<PWObject, List<PWObject>>(site, functions);
                 }
                 yield break;
             }
