@@ -483,14 +483,6 @@ namespace DalleRex.GapFillUI
                     m_AutoGapScheduleTimer = new Timer(m_tcStartAutoGap, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 }
 
-                if (m_ConnectionFailed)
-                {
-                    // After a failed connection the next attempt waits 30 minutes. A period of -1
-                    // ms makes the timer fire once.
-                    m_AutoGapScheduleTimer.Change(new TimeSpan(0, 30, 0), new TimeSpan(-1));
-                    return;
-                }
-
                 // Get and group list of settings.
                 var timeOuts = from p in m_gapFillCore.SettingsList
                            where (p.Selected == true && m_gapFillCore.GetParentSettings(p))
@@ -505,6 +497,13 @@ namespace DalleRex.GapFillUI
                     var group = groups.OrderBy(p => p.Key).First();
 
                     m_WaitingList.AddRange(group);
+                    if (m_ConnectionFailed)
+                    {
+                        // After a failed connection the group's next attempt waits 30 minutes. A
+                        // period of -1 ms makes the timer fire once.
+                        m_AutoGapScheduleTimer.Change(new TimeSpan(0, 30, 0), new TimeSpan(-1));
+                        return;
+                    }
                     // The timer fires once after the group's delay. StartAutoGapFill then
                     // reschedules through SaveSettings or CheckAutoGapFillThread.
                     m_AutoGapScheduleTimer.Change(group.Key, new TimeSpan(-1));
@@ -572,11 +571,11 @@ namespace DalleRex.GapFillUI
             }
             else
             {
-                if (m_AttemptsToConnect == null)
+                if (m_AttemptsToConnect == null && !m_ConnectionFailed)
                 {
-                    m_ConnectionFailed = false;
                     // The first failure starts a 5-minute one-shot timer. When it fires it sets
-                    // m_ConnectionFailed, and retries then back off to 30 minutes.
+                    // m_ConnectionFailed, and retries then back off to 30 minutes until
+                    // LoadSettings or SaveSettings clears the flag.
                     m_AttemptsToConnect = new Timer(UnableToConnect, null, TimeSpan.FromMinutes(5), new TimeSpan(-1));
                 }
                 // Until that flag is set, rescheduling recalculates the delay, which may be zero
