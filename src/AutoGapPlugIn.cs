@@ -345,10 +345,14 @@ namespace DalleRex.GapFillUI
                             TimeSpan.TryParse(xAtt.Value, out scope);
                         }
                     }
-                    // The object can be null if the name was not found. The entry is still added.
-                    AutoGapSettings newSetting = new AutoGapSettings(frequency, starttime, scope, objAutoGapObject, parentSettings);
-                    newSetting.Selected = bEnabled;
-                    m_gapFillCore.SettingsList.Add(newSetting);
+                    // The object is null if the name was not found. Such an entry is left out, as
+                    // the entry of a removed object is, so SaveSettings drops it from the file.
+                    if (objAutoGapObject != null)
+                    {
+                        AutoGapSettings newSetting = new AutoGapSettings(frequency, starttime, scope, objAutoGapObject, parentSettings);
+                        newSetting.Selected = bEnabled;
+                        m_gapFillCore.SettingsList.Add(newSetting);
+                    }
                 }
             }
             Enabled = config.GetBoolean(XML_AUTO_GAP_FILL, XML_ATTRIBUTE_ENABLED, Enabled);
@@ -460,11 +464,9 @@ namespace DalleRex.GapFillUI
         {
             if (m_Terminated)
                 return;
-            // Each run rebuilds the waiting list from scratch.
-            if (m_WaitingList != null)
-                m_WaitingList.Clear();
-            else
-                m_WaitingList = new List<AutoGapSettings>();
+            // Each run rebuilds the waiting list from scratch, as a new list, so a fill that is
+            // running on the timer's thread keeps the list it started with.
+            m_WaitingList = new List<AutoGapSettings>();
 
             if (m_blnEnabled)
             {
@@ -545,27 +547,32 @@ namespace DalleRex.GapFillUI
                 // The timer is stopped while the fills run so it cannot fire again during them.
                 m_AutoGapScheduleTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 
-                ManualResetEvent[] doneEvents = new ManualResetEvent[m_WaitingList.Count];
-                for (int i = 0; i < m_WaitingList.Count; i++)
+                List<AutoGapSettings> waitingList = m_WaitingList;
+                ManualResetEvent[] doneEvents = new ManualResetEvent[waitingList.Count];
+                for (int i = 0; i < waitingList.Count; i++)
                 {
                     if (!m_Exit)
                     {
                         // Each queued request gets its own event, which FillGapsRequest is
-                        // expected to set when done. WaitAll blocks until all are set.
+                        // expected to set when done. The loop below blocks until all are set.
                         doneEvents[i] = new ManualResetEvent(false);
-                        GapFillCallback gapCallback = new GapFillCallback(m_WaitingList[i], doneEvents[i]);
+                        GapFillCallback gapCallback = new GapFillCallback(waitingList[i], doneEvents[i]);
                         ThreadPool.QueueUserWorkItem(new WaitCallback(m_gapFillCore.FillGapsRequest), gapCallback);
                     }
                     else
                     {
-                        // Skipped slots get events that are already signalled, so WaitAll does not
+                        // Skipped slots get events that are already signalled, so the wait does not
                         // block on them.
                         doneEvents[i] = new ManualResetEvent(true);
                     }
                 }
-                // WaitAll on a thread-pool thread accepts at most 64 handles, which bounds the
-                // group size.
-                WaitHandle.WaitAll(doneEvents);
+                // Each event is waited for in turn, as WaitAll takes at most 64 handles and a group
+                // may hold more, and is closed once set.
+                foreach (ManualResetEvent doneEvent in doneEvents)
+                {
+                    doneEvent.WaitOne();
+                    doneEvent.Close();
+                }
                 // Saving updates the last-scanned time and reschedules the next run.
                 SaveSettings();
             }

@@ -99,10 +99,12 @@ namespace GapFill.Tests
         [Fact]
         public void DueEntry_IsFilledFirst_WhenAnotherEntryIsDueLater()
         {
-            string config = Entry("Quay Meter", "Logger", true, DateTime.Today.AddDays(-3)) + Entry("Harbour Pump", "Logger", true, DateTime.Now.AddHours(1));
+            // The due group holds more entries than WaitAll takes handles.
+            string config = string.Concat(Enumerable.Repeat(Entry("Quay Meter", "Logger", true, DateTime.Today.AddDays(-3)), 65)) + Entry("Harbour Pump", "Logger", true, DateTime.Now.AddHours(1));
             using (PlugInRun run = new PlugInRun(config: config))
             {
                 WaitFor(() => run.ConfigText.Contains("lastscanned"));
+                Assert.Equal(65 * 2, run.DataManager.SentMessages.Count);
                 Assert.All(run.DataManager.SentMessages, p => Assert.StartsWith("Quay Meter", p));
             }
         }
@@ -110,11 +112,13 @@ namespace GapFill.Tests
         [Fact]
         public void RemoveAndRename_RewriteTheConfigFile()
         {
-            string config = Entry("Quay Meter", "Logger", false, DateTime.Today) + Entry("Harbour Pump", "Logger", false, DateTime.Today);
+            string config = Entry("Quay Meter", "Logger", false, DateTime.Today) + Entry("Harbour Pump", "Logger", false, DateTime.Today) + Entry("Gone Office", "eOffice", false, DateTime.Today);
             using (PlugInRun run = new PlugInRun(config: config))
             {
                 run.Database.Rename(run.Find("Quay Meter", ObjectType.Logger), "Quay Meter 2");
                 Assert.Contains("description=\"Quay Meter 2\"", run.ConfigText);
+                // An entry whose object is not in the database is dropped.
+                Assert.DoesNotContain("Gone Office", run.ConfigText);
 
                 run.Database.Remove(run.Find("Harbour Pump", ObjectType.Logger));
                 Assert.DoesNotContain("Harbour Pump", run.ConfigText);
