@@ -100,6 +100,13 @@ namespace GapFill.Tests
                 Assert.False(window.MainSettings.IsParentSettings);
                 Assert.Equal(TimeSpan.FromDays(20), window.MainSettings.Scope);
 
+                // The date picker's start date follows the scope, and the scope the start date.
+                List<string> changed = new List<string>();
+                window.MainSettings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                window.MainSettings.Scope = TimeSpan.FromDays(5);
+                window.MainSettings.StartDate = DateTime.Today.AddDays(-9);
+                Assert.Equal(new[] { "Scope", "StartDate", "StartDate", "Scope" }, changed);
+
                 window.MainSettings.IsParentSettings = true;
                 window.MainSettings.RestoreParentSettings.Execute(null);
                 Assert.True(leaf.GapSettings.EqualsBaseSettings(Node(root, "Quay Meter").GapSettings));
@@ -151,6 +158,8 @@ namespace GapFill.Tests
                 window.FillGaps.Execute(null);
                 WaitFor(() => sent != null);
                 Assert.Equal("Harbour Pump Flow", Assert.Single(sent).PwSettingsObject.Name);
+                Assert.True(sent[0].Selected);
+                Assert.Empty(new GapFillTreeViewModel(run.Core, new System.Collections.ObjectModel.ObservableCollection<DatabaseItemViewModel>()).SelectedItems);
 
                 run.Fill(sent[0]);
                 Assert.Equal(new[] { "Harbour Pump, 0100 200 301, " + Day(6), "Harbour Pump, 0100 200 301, " + Day(3) }, run.DataManager.SentMessages);

@@ -217,7 +217,9 @@ namespace DalleRex.GapFillUI.ViewModel
         /// <param name="bSaveSettings">bool : Specify if the user wants to save</param>
         private void CloseWindow(bool bSaveSettings)
         {
-            if (bSaveSettings)
+            // Before the trees exist the user has changed nothing, so the core's settings are saved
+            // as they are.
+            if (bSaveSettings && m_IsReady)
             {
                 // Defaults to Yes, so without earlier settings or without selected items the
                 // restart branch always runs without asking.
@@ -255,11 +257,11 @@ namespace DalleRex.GapFillUI.ViewModel
         private void SendToGapFill()
         {
             List<AutoGapSettings> selectedItemsGapFill = new List<AutoGapSettings>();
-            // Each item's selected state is copied into its settings before the list is raised to
+            // Each item's check state is copied into its settings before the list is raised to
             // the listeners.
             foreach (DatabaseItemViewModel itemSelected in m_GapFillTree.SelectedItems)
             {
-                itemSelected.GapSettings.Selected = itemSelected.IsSelected;
+                itemSelected.GapSettings.Selected = itemSelected.IsChecked;
                 selectedItemsGapFill.Add(itemSelected.GapSettings);
             }            
             // Raised on the pool thread started by FillGaps, so handlers that touch the UI have to

@@ -878,10 +878,13 @@ namespace DalleRex.GapFillUI.ViewModel
         {
             ObservableCollection<DatabaseItemViewModel> SelectedItems = new ObservableCollection<DatabaseItemViewModel>();
 
-            // databaseroot will only have one item, start searching for all the leafs
-            foreach (DatabaseItemViewModel dbItem in (DatabaseRoot[0] as RootViewModel).Children)
+            // databaseroot will have one item at most, start searching for all the leafs
+            if (DatabaseRoot.Count > 0)
             {
-                GetSelectedChildren(dbItem, ref SelectedItems);
+                foreach (DatabaseItemViewModel dbItem in (DatabaseRoot[0] as RootViewModel).Children)
+                {
+                    GetSelectedChildren(dbItem, ref SelectedItems);
+                }
             }
 
             return SelectedItems;

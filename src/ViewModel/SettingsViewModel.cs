@@ -88,7 +88,8 @@ namespace DalleRex.GapFillUI.ViewModel
         public TimeSpan Scope
         {
             get { return m_UIScope; }
-            set { m_UIScope = value; OnPropertyChanged("Scope"); }
+            // The start date is worked out from the scope, so it changes with it.
+            set { m_UIScope = value; OnPropertyChanged("Scope"); OnPropertyChanged("StartDate"); }
         }
 
         /// <summary>
@@ -105,6 +106,7 @@ namespace DalleRex.GapFillUI.ViewModel
                 // today gives a negative scope.
                 m_UIScope = (DateTime.Today.Date - value.Date);
                 OnPropertyChanged("StartDate");
+                OnPropertyChanged("Scope");
             }
         }
 
