@@ -4,11 +4,11 @@ using System.Windows.Controls;
 namespace DalleRex.GapFillUI.View
 {
     /// <summary>
-    /// ReportéröÒïé.xaml ÇÃëäå›çÏópÉçÉWÉbÉN
+    /// Interaction logic for ReportView.xaml
     /// </summary>
     public partial class ReportView : UserControl
     {
-        #region ÉRÉìÉXÉgÉâÉNÉ^
+        #region Constructor
 
         /// <summary>
         /// Code-behind holds no logic; layout comes entirely from the paired XAML file.
