@@ -37,9 +37,8 @@ namespace DalleRex.GapFillUI.ViewModel
             }
             m_Name = dbViewItem.AssignedPWObject.Name;
             m_Children = new ObservableCollection<GapFillStatisticsItemViewModel>();
-            // The double cast compiles against any type, but it throws at run time if the item is
-            // still not a RootViewModel.
-            AddChildren((RootViewModel)(object)dbViewItem, a_gapFillCore);
+            // The cast throws at run time if the item is still not a RootViewModel.
+            AddChildren((RootViewModel)dbViewItem, a_gapFillCore);
         }
 
         /// <summary>
@@ -125,7 +124,7 @@ namespace DalleRex.GapFillUI.ViewModel
             {
                 foreach (RootViewModel itemChild in rootViewItem.Children)
                 {
-                    m_Children.Add(new GapFillStatisticsItemViewModel((DatabaseItemViewModel)itemChild, a_gapFillCore));
+                    m_Children.Add(new GapFillStatisticsItemViewModel(itemChild, a_gapFillCore));
                 }
             }
         }
