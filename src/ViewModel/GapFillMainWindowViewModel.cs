@@ -188,8 +188,7 @@ namespace DalleRex.GapFillUI.ViewModel
         {
             // Selection changes in the automatic tree call back here to refresh the settings and
             // report panels.
-            Action<DatabaseItemViewModel> resetValues = UpdateSupportViewModel;
-            m_AutoGapFillTree = new AutoGapTreeViewModel(objGapFill, resetValues);
+            m_AutoGapFillTree = new AutoGapTreeViewModel(objGapFill, UpdateSupportViewModel);
             if (selectedPWObject != null)
             {
                 m_AutoGapFillTree.CheckItem(selectedPWObject);

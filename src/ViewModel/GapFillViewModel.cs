@@ -661,10 +661,9 @@ namespace DalleRex.GapFillUI.ViewModel
         public void PopulateTree(GapFillCore a_GapFillCore, Action<DatabaseItemViewModel> UpdateSupportVM)
         {
             SelectedDatabase = a_GapFillCore.LocalDatabase;
-            Action<DatabaseItemViewModel> m_AssignSettings = new Action<DatabaseItemViewModel>(AssignExistingSettings);
             // While the tree is built, nodes with saved settings are queued by the delegate. They
             // are applied only afterwards, once every parent and child exists.
-            DatabaseRoot.Add(new RootViewModel(SelectedDatabase.RootPWObject, UpdateSupportVM, m_AssignSettings, a_GapFillCore));
+            DatabaseRoot.Add(new RootViewModel(SelectedDatabase.RootPWObject, UpdateSupportVM, AssignExistingSettings, a_GapFillCore));
 
             if (m_ItemsToUpdate.Count > 0)
             {

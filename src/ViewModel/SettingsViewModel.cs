@@ -28,7 +28,7 @@ namespace DalleRex.GapFillUI.ViewModel
         private bool m_ManualTemplate;
         #endregion
 
-        #region Contructor
+        #region Constructor
         /// <summary>
         /// Constructor
         /// </summary>
@@ -61,7 +61,7 @@ namespace DalleRex.GapFillUI.ViewModel
         {
             // True only when an item is selected and it has no parent, i.e. the top of the tree
             // holds the template defaults.
-            get { return m_CurrentSettings != null && m_CurrentSettings.ParentItemViewModel == null ? true : false; }
+            get { return m_CurrentSettings != null && m_CurrentSettings.ParentItemViewModel == null; }
         }
 
         /// <summary>
